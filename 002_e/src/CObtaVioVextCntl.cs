@@ -1,0 +1,67 @@
+using System;
+
+public class CObtaVioVextCntl : IDisposable
+{
+    private uint m_dwVendorID;
+    private unsafe tagASDINFOHEADER* m_pAsdInfo;
+
+    public unsafe CObtaVioVextCntl()
+    {
+        m_dwVendorID = 0;
+        m_pAsdInfo = (tagASDINFOHEADER*)Module1.@new(28);
+    }
+
+    public uint GetVendorID()
+    {
+        return m_dwVendorID;
+    }
+
+    public unsafe uint GetOutDevID()
+    {
+        // The device ID is the header's first four bytes.
+        return *(uint*)m_pAsdInfo;
+    }
+
+    public unsafe void SetOutDevID(uint dwOutDevID)
+    {
+        *(uint*)m_pAsdInfo = dwOutDevID;
+    }
+
+    public unsafe tagASDINFOHEADER* GetAsdInfo()
+    {
+        return m_pAsdInfo;
+    }
+
+    public unsafe HICON__* LoadIconW(char* lpIconName)
+    {
+        // A null name gives the executable's own handle, so resources load from the program
+        // itself.
+        return Module1.LoadIconW(Module1.GetModuleHandleW(null), lpIconName);
+    }
+
+    public unsafe HBITMAP__* LoadBitmapW(char* lpBitmapName)
+    {
+        return Module1.LoadBitmapW(Module1.GetModuleHandleW(null), lpBitmapName);
+    }
+
+    public unsafe int LoadStringW(uint uID, char* lpBuffer, int nBufferMax)
+    {
+        int num = Module1.LoadStringW(Module1.GetModuleHandleW(null), uID, lpBuffer, nBufferMax);
+        // On failure the buffer is emptied so callers read no stale text.
+        if (num == 0)
+        {
+            *lpBuffer = '\0';
+        }
+        return num;
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
+    }
+
+    public void Dispose()
+    {
+        this.Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
