@@ -354,6 +354,6 @@ public class EnablerTests : IDisposable
       Assert.False(File.Exists(Path.Combine(a, "opengl32.dll")));
       Assert.False(File.Exists(Path.Combine(b, "d3d9.dll")));
       Assert.All(SavedEntries().Cast<XmlNode>(), e => Assert.Equal("False", e.Attributes["Enabled"].Value));
-      Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f.Visible));
+      Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Visible);
    }
 }

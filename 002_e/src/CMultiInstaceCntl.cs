@@ -1,10 +1,27 @@
 using System;
+using System.Runtime.InteropServices;
 
 internal abstract class CMultiInstaceCntl : IDisposable
 {
+    private const uint ERROR_ALREADY_EXISTS = 183;
+
     protected bool m_bFirstInstance;
 
     protected unsafe void* m_hTermEvent;
+
+    /// <summary>
+    /// The instance that makes the named termination event first is the first instance; it starts
+    /// the thread that waits for a later instance to signal that event.
+    /// </summary>
+    protected unsafe CMultiInstaceCntl(char* lpszTermEventName)
+    {
+        m_hTermEvent = Module1.CreateEventW(null, 0, 0, lpszTermEventName);
+        m_bFirstInstance = m_hTermEvent != null && Module1.GetLastError() != ERROR_ALREADY_EXISTS;
+        if (m_bFirstInstance)
+        {
+            Module1.CreateThread(null, 0, TerminationThreadRedir, (void*)GCHandle.ToIntPtr(GCHandle.Alloc(this)), 0, null);
+        }
+    }
 
     protected abstract void OnTerminate();
 
@@ -21,7 +38,11 @@ internal abstract class CMultiInstaceCntl : IDisposable
 
     protected static unsafe uint TerminationThreadRedir(void* lpParam)
     {
-        return 0;
+        // lpParam holds the object that started the thread.
+        GCHandle instance = GCHandle.FromIntPtr((IntPtr)lpParam);
+        uint result = ((CMultiInstaceCntl)instance.Target).TerminationThreadProc();
+        instance.Free();
+        return result;
     }
 
     private unsafe void ReleaseInstance()
@@ -53,6 +74,10 @@ internal abstract class CMultiInstaceCntl : IDisposable
         if (disposing)
         {
             this.ReleaseInstance();
+            unsafe
+            {
+                Module1.CloseHandle(m_hTermEvent);
+            }
         }
     }
 
