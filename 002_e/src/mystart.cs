@@ -34,6 +34,11 @@ internal unsafe partial class CMain
 	private const int IDI_ENABLED = 110;
 	private const int IDI_DISABLED = 111;
 	private const int IDB_SPLASH = 120;
+	private const int IDC_SPLASH = 1001;
+	private const int IDC_ASD_VENDOR = 1002;
+	private const int IDC_ASD_OUTDEV = 1003;
+	private const uint STM_SETIMAGE = 0x0172;
+	private const ulong IMAGE_BITMAP = 0;
 
 	private const ulong ID_WRAPPER_SWITCH = 10301;
 	private const ulong ID_CONFIG = 10302;
@@ -281,19 +286,55 @@ internal unsafe partial class CMain
 		return nid;
 	}
 
-	// Until the dialogs are written, each only shows and ends on OK or Cancel.
+	/// <summary>
+	/// Runs the stereo configuration page modally, opening on page uPage. After OK a running
+	/// wrapper gets the new ASD info through its shared memory.
+	/// </summary>
 	protected void ExecConfigDialog(HWND__* hParentWnd, uint uPage)
 	{
-		NativeMethods.DialogBoxParamW(m_hInst, (char*)IDD_PARAM, hParentWnd, ParamDlgProcRedir, uPage);
+		CConfigDialogClient.l_pClient = new CConfigDialogClient_obtaVio(m_VextCntl);
+		if (NativeMethods.DialogBoxParamW(m_hInst, (char*)IDD_PARAM, hParentWnd, ParamDlgProcRedir, uPage) == (long)IDOK
+			&& m_bWrapperEnabled != 0)
+		{
+			InstallCntlShMem(1);
+		}
 	}
 
 	protected int ParamDlgProc(HWND__* hWnd, uint message, ulong wParam, long lParam)
 	{
+		if (message == WM_INITDIALOG)
+		{
+			CConfigDialogClient.l_pClient.InitControls(hWnd);
+			return 1;
+		}
+		if (message != WM_COMMAND)
+		{
+			return 0;
+		}
+		if ((wParam & 0xFFFF) == IDOK)
+		{
+			CConfigDialogClient.l_pClient.ApplyChanges(hWnd);
+		}
+		else if ((wParam & 0xFFFF) != IDCANCEL)
+		{
+			CConfigDialogClient.l_pClient.HandleCommand(hWnd, wParam);
+		}
 		return EndOnOkOrCancel(hWnd, message, wParam);
 	}
 
+	/// <summary>
+	/// The keyboard hook is paused while the hotkeys dialog is open.
+	/// </summary>
 	protected int HotkeysDlgProc(HWND__* hWnd, uint message, ulong wParam, long lParam)
 	{
+		if (message == WM_INITDIALOG)
+		{
+			TempEnableWrapper(0);
+		}
+		else if (message == WM_COMMAND && ((wParam & 0xFFFF) == IDOK || (wParam & 0xFFFF) == IDCANCEL))
+		{
+			TempEnableWrapper(m_bWrapperEnabled);
+		}
 		return EndOnOkOrCancel(hWnd, message, wParam);
 	}
 
@@ -302,13 +343,25 @@ internal unsafe partial class CMain
 		return EndOnOkOrCancel(hWnd, message, wParam);
 	}
 
+	/// <summary>
+	/// Shows the ASD info: the vendor id and the output device id.
+	/// </summary>
 	protected int OpenASDDlgProc(HWND__* hWnd, uint message, ulong wParam, long lParam)
 	{
+		if (message == WM_INITDIALOG)
+		{
+			NativeMethods.SetDlgItemInt(hWnd, IDC_ASD_VENDOR, m_VextCntl.GetVendorID(), 0);
+			NativeMethods.SetDlgItemInt(hWnd, IDC_ASD_OUTDEV, m_VextCntl.GetOutDevID(), 0);
+		}
 		return EndOnOkOrCancel(hWnd, message, wParam);
 	}
 
 	protected int StartupDlgProc(HWND__* hWnd, uint message, ulong wParam, long lParam)
 	{
+		if (message == WM_INITDIALOG)
+		{
+			NativeMethods.SendDlgItemMessageW(hWnd, IDC_SPLASH, STM_SETIMAGE, IMAGE_BITMAP, (long)m_hSplashBmp);
+		}
 		return EndOnOkOrCancel(hWnd, message, wParam);
 	}
 
