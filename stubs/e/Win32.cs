@@ -395,7 +395,6 @@ internal static unsafe partial class NativeMethods
 
 	private sealed class Window
 	{
-		public int Id;
 		public BackCaller Proc;
 		public int Thread;
 		public bool Enabled = true;
@@ -439,9 +438,9 @@ internal static unsafe partial class NativeMethods
 		Console.WriteLine("[windows] " + what);
 	}
 
-	private static HWND__* NewWindow(int id, BackCaller proc)
+	private static HWND__* NewWindow(BackCaller proc)
 	{
-		return (HWND__*)Module1.AddHandle(new Window { Id = id, Proc = proc, Thread = System.Threading.Thread.CurrentThread.ManagedThreadId });
+		return (HWND__*)Module1.AddHandle(new Window { Proc = proc, Thread = System.Threading.Thread.CurrentThread.ManagedThreadId });
 	}
 
 	public static HWND__* GetDlgItem(HWND__* hDlg, int nIDDlgItem)
@@ -456,7 +455,7 @@ internal static unsafe partial class NativeMethods
 			IntPtr control;
 			if (!dialog.Controls.TryGetValue(nIDDlgItem, out control))
 			{
-				dialog.Controls[nIDDlgItem] = control = (IntPtr)NewWindow(nIDDlgItem, null);
+				dialog.Controls[nIDDlgItem] = control = (IntPtr)NewWindow(null);
 			}
 			return (HWND__*)control;
 		}
@@ -575,18 +574,18 @@ internal static unsafe partial class NativeMethods
 	public static uint GetDlgItemInt(HWND__* hDlg, int nIDDlgItem, int* lpTranslated, int bSigned)
 	{
 		Window control = Module1.Lookup<Window>(GetDlgItem(hDlg, nIDDlgItem));
-		long value;
+		long value = 0;
 		bool translated = control != null && long.TryParse(control.Text, out value);
 		if (lpTranslated != null)
 		{
 			*lpTranslated = translated ? 1 : 0;
 		}
-		return translated ? (uint)long.Parse(control.Text) : 0;
+		return (uint)value;
 	}
 
 	public static HWND__* CreateDialogParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, BackCaller lpDialogFunc, long dwInitParam)
 	{
-		HWND__* hDlg = NewWindow((int)(ulong)lpTemplateName, lpDialogFunc);
+		HWND__* hDlg = NewWindow(lpDialogFunc);
 		lpDialogFunc(hDlg, WM_INITDIALOG, 0, dwInitParam);
 		return hDlg;
 	}
@@ -594,7 +593,7 @@ internal static unsafe partial class NativeMethods
 	public static long DialogBoxParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, BackCaller lpDialogFunc, long dwInitParam)
 	{
 		int id = (int)(ulong)lpTemplateName;
-		HWND__* hDlg = NewWindow(id, lpDialogFunc);
+		HWND__* hDlg = NewWindow(lpDialogFunc);
 		Window dialog = Module1.Lookup<Window>(hDlg);
 		Show("dialog #" + id + " opens");
 		lpDialogFunc(hDlg, WM_INITDIALOG, 0, dwInitParam);
