@@ -92,6 +92,16 @@ public class EnablerTests : IDisposable
          .Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row) });
    }
 
+   /// <summary>
+   /// Makes a folder's files impossible to add or delete, as a locked library or missing write
+   /// rights do on Windows: the immutable flag for root, the mode bits for other users.
+   /// </summary>
+   static void WriteProtect(string folder, bool on)
+   {
+      string command = on ? "chmod a-w \"{0}\"; chattr +i \"{0}\" 2>/dev/null" : "chattr -i \"{0}\" 2>/dev/null; chmod u+w \"{0}\"";
+      System.Diagnostics.Process.Start("bash", "-c '" + string.Format(command, folder) + "'").WaitForExit();
+   }
+
    /// <summary>The stand-in library that enabling copies for a version and graphic library.</summary>
    static string StandIn(string version, string dll)
    {
@@ -182,7 +192,7 @@ public class EnablerTests : IDisposable
       using (MainDialog dialog = Open())
       using (DialogAnswers answers = new DialogAnswers(
          DialogAnswers.Reply(DialogResult.Cancel), DialogAnswers.Reply(DialogResult.OK),
-         DialogAnswers.Reply(DialogResult.OK)))
+         DialogAnswers.Reply(DialogResult.OK), DialogAnswers.Reply(DialogResult.OK), DialogAnswers.Reply(DialogResult.OK)))
       {
          DataGridView grid = Grid(dialog);
          grid["Enabled", 0].Value = true;
@@ -203,6 +213,20 @@ public class EnablerTests : IDisposable
          Assert.False(File.Exists(dll + ".bak1"));
          Assert.Equal("older backup", File.ReadAllText(dll + ".bak0"));
          Assert.False(grid["Graphic Library", 0].ReadOnly);
+
+         // No backup can be written: a warning, and stereo stays off.
+         WriteProtect(folder, true);
+         try
+         {
+            grid["Enabled", 0].Value = true;
+         }
+         finally
+         {
+            WriteProtect(folder, false);
+         }
+         Assert.Equal(false, grid["Enabled", 0].Value);
+         Assert.Contains("bak1", answers.Messages[4]);
+         Assert.Equal("original", File.ReadAllText(dll));
       }
    }
 
@@ -223,16 +247,25 @@ public class EnablerTests : IDisposable
    [Fact]
    public void BrowseMovesAnEnabledLibraryToTheNewFolder()
    {
-      string from = Folder("Old"), to = Folder("New");
+      string from = Folder("Old"), to = Folder("New"), own = Folder("Own");
+      File.WriteAllText(Path.Combine(own, "opengl32.dll"), "own");
       WriteDb(Entry(from));
       using (MainDialog dialog = Open())
-      using (new DialogAnswers(DialogAnswers.ChooseFolder(to)))
+      using (new DialogAnswers(DialogAnswers.ChooseFolder(to), DialogAnswers.ChooseFolder(own), DialogAnswers.Reply(DialogResult.Cancel)))
       {
          Grid(dialog)["Enabled", 0].Value = true;
          ClickCell(dialog, "Change Working Directory", 0);
          Assert.Equal(to, Grid(dialog)["Working Directory", 0].Value);
          Assert.False(File.Exists(Path.Combine(from, "opengl32.dll")));
          Assert.Equal(StandIn("Win32", "opengl32.dll"), File.ReadAllText(Path.Combine(to, "opengl32.dll")));
+
+         // The backup in the new folder is refused: stereo is off, and that is saved.
+         ClickCell(dialog, "Change Working Directory", 0);
+         Assert.False(File.Exists(Path.Combine(to, "opengl32.dll")));
+         Assert.Equal("own", File.ReadAllText(Path.Combine(own, "opengl32.dll")));
+         Assert.Equal(false, Grid(dialog)["Enabled", 0].Value);
+         Assert.Equal("False", SavedEntries()[0].Attributes["Enabled"].Value);
+         Assert.Equal(own, SavedEntries()[0].Attributes["Path"].Value);
       }
    }
 
@@ -257,9 +290,10 @@ public class EnablerTests : IDisposable
    [Fact]
    public void ValidateRemovesGoneEntriesAndCopiesEnabledLibrariesAfresh()
    {
-      string a = Folder("A");
+      string a = Folder("A"), b = Folder("B");
       File.WriteAllText(Path.Combine(a, "d3d8.dll"), "stale");
-      WriteDb(Entry(Path.Combine(root, "gone")), Entry(a, "Win32", "DirectX8", true));
+      File.WriteAllText(Path.Combine(b, "opengl32.dll"), "own");
+      WriteDb(Entry(Path.Combine(root, "gone")), Entry(a, "Win32", "DirectX8", true), Entry(b));
       using (MainDialog dialog = Open())
       using (DialogAnswers answers = new DialogAnswers(DialogAnswers.Reply(DialogResult.OK), DialogAnswers.Reply(DialogResult.OK)))
       {
@@ -267,7 +301,8 @@ public class EnablerTests : IDisposable
          Assert.Contains("gone.exe", answers.Messages[0]);
          Assert.Equal("All files were validated successfully", answers.Messages[1]);
          Assert.Equal(StandIn("Win32", "d3d8.dll"), File.ReadAllText(Path.Combine(a, "d3d8.dll")));
-         Assert.Equal(1, SavedEntries().Count);
+         Assert.Equal("own", File.ReadAllText(Path.Combine(b, "opengl32.dll")));
+         Assert.Equal(2, SavedEntries().Count);
       }
    }
 
@@ -346,14 +381,32 @@ public class EnablerTests : IDisposable
    [Fact]
    public void UninstallRemovesEveryLibraryAndClearsEnabled()
    {
-      string a = Folder("A"), b = Folder("B");
+      string a = Folder("A"), b = Folder("B"), own = Folder("Own"), locked = Folder("Locked");
       File.WriteAllText(Path.Combine(a, "opengl32.dll"), "stereo");
       File.WriteAllText(Path.Combine(b, "d3d9.dll"), "stereo");
-      WriteDb(Entry(a, enabled: true), Entry(b, "Win64", "DirectX9", true));
-      typeof(MainDialog).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/u" } });
+      File.WriteAllText(Path.Combine(own, "opengl32.dll"), "own");
+      File.WriteAllText(Path.Combine(locked, "opengl32.dll"), "stereo");
+      WriteDb(Entry(a, enabled: true), Entry(b, "Win64", "DirectX9", true), Entry(own), Entry(locked, enabled: true));
+      WriteProtect(locked, true);
+      try
+      {
+         using (DialogAnswers answers = new DialogAnswers(DialogAnswers.Reply(DialogResult.OK)))
+         {
+            typeof(MainDialog).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/u" } });
+            Assert.Contains("Can not disable", answers.Messages.Single());
+         }
+      }
+      finally
+      {
+         WriteProtect(locked, false);
+      }
       Assert.False(File.Exists(Path.Combine(a, "opengl32.dll")));
       Assert.False(File.Exists(Path.Combine(b, "d3d9.dll")));
-      Assert.All(SavedEntries().Cast<XmlNode>(), e => Assert.Equal("False", e.Attributes["Enabled"].Value));
+      Assert.Equal("own", File.ReadAllText(Path.Combine(own, "opengl32.dll")));
+      // The library that could not be removed is still there, and so is stereo for it.
+      Assert.True(File.Exists(Path.Combine(locked, "opengl32.dll")));
+      Assert.Equal(new[] { "False", "False", "False", "True" },
+         SavedEntries().Cast<XmlNode>().Select(e => e.Attributes["Enabled"].Value));
       Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Visible);
    }
 }

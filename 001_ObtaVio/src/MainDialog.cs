@@ -120,7 +120,7 @@ namespace ObtaVio
          // If the array is shorter than the name, maxIndex is negative and the method returns
          // false.
          int maxIndex = byteArrayLength - searechBALength;
-         for (int startIndex = 0; startIndex < maxIndex; ++startIndex)
+         for (int startIndex = 0; startIndex <= maxIndex; ++startIndex)
          {
             for (int compIndex = 0; compIndex < searechBALength; ++compIndex)
             {
@@ -213,7 +213,7 @@ namespace ObtaVio
             SetAvailableOS(e.RowIndex);
             break;
          case 5: // Enabled
-            // Resetting the checkbox at 279 or 288 raises this event again, and the flag makes
+            // Resetting the checkbox in EnableStereo raises this event again, and the flag makes
             // that echo skip EnableStereo once.
             if (mBlockSignals)
             {
@@ -278,7 +278,7 @@ namespace ObtaVio
       private void EnableStereo(DataGridViewCellEventArgs e)
       {
          // A missing directory leads to an offer to remove the entry. Either answer returns
-         // without touching files.
+         // without touching files; No leaves stereo off.
          if (Directory.Exists(ProgramList[e.RowIndex].Path) == false)
          {
             string MSG = string.Format("The Program: {0}{0} {1} {0}{0}does not exist anymore in {0}{0}{2}{0}{0}" +
@@ -290,6 +290,11 @@ namespace ObtaVio
                ProgramList.RemoveAt(e.RowIndex);
                mData.DataSource = ProgramList.ToArray();
                SaveProgramDB();
+            }
+            else if (ProgramList[e.RowIndex].Enabled)
+            {
+               mBlockSignals = true;
+               mData[e.ColumnIndex, e.RowIndex].Value = false;
             }
             return;
          }
@@ -353,10 +358,11 @@ namespace ObtaVio
       private void BrowseWorkingDirectory(int ProgramListIndex)
       {
          // The library is taken out of the old directory before the path can change, then put into
-         // the new one. On cancel it goes back into the same directory.
-         if (ProgramList[ProgramListIndex].Enabled)
+         // the new one. On cancel it goes back into the same directory. If it cannot be taken out,
+         // the path stays; if it cannot be put in, stereo is off for the entry.
+         if (ProgramList[ProgramListIndex].Enabled && RemoveObtaVioGraphicLibrary(ProgramListIndex) == false)
          {
-            RemoveObtaVioGraphicLibrary(ProgramListIndex);
+            return;
          }
          FolderBrowserDialog dlg = new FolderBrowserDialog();
          dlg.SelectedPath = ProgramList[ProgramListIndex].Path;
@@ -366,10 +372,12 @@ namespace ObtaVio
          {
             ProgramList[ProgramListIndex].Path = dlg.SelectedPath;
          }
-         if (ProgramList[ProgramListIndex].Enabled)
+         if (ProgramList[ProgramListIndex].Enabled && CopyObtaVioGraphicLibrary(ProgramListIndex) == false)
          {
-            CopyObtaVioGraphicLibrary(ProgramListIndex);
+            ProgramList[ProgramListIndex].Enabled = false;
          }
+         mData.DataSource = ProgramList.ToArray();
+         SaveProgramDB();
       }
 
       private void EnableOsAndLibCell(int RowIndex, bool Enable)
@@ -443,8 +451,16 @@ namespace ObtaVio
                {
                   ++iteration;
                }
+               try
+               {
+                  File.Copy(info, entry.BackupFileName);
+               }
+               catch (Exception ex)
+               {
+                  MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                  return false;
+               }
                entry.BackupCreated = true;
-               File.Copy(info, entry.BackupFileName);
             }
             else
             {
@@ -458,8 +474,15 @@ namespace ObtaVio
             // Overwrite is on because any file already there was backed up above.
             File.Copy(GetTALSALIOLibrayPath(ProgramListIndex), info, true);
          }
-         catch (Exception)
+         catch (Exception ex)
          {
+            // The file is still the application's own, so the backup just made is dropped.
+            if (entry.BackupCreated)
+            {
+               File.Delete(entry.BackupFileName);
+               entry.BackupCreated = false;
+            }
+            MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             return false;
          }
          return true;
@@ -553,7 +576,7 @@ namespace ObtaVio
          MessageBox.Show(
             string.Format("DataErrorEvent Row: {1} Column: {2} {0} Message {3}",
             Environment.NewLine, e.RowIndex,
-            e.ColumnIndex, e));
+            e.ColumnIndex, e.Exception.Message));
          // The row falls back to OpenGL and Win32, and Cancel stops the grid from throwing the
          // error.
          ProgramList[e.RowIndex].GraphicAPI = ProgramEntry.GraphicalLibrary.OpenGL;
@@ -601,9 +624,9 @@ namespace ObtaVio
          } while (RemoveAbsentPrograms());
          for (int index = 0; index < ProgramList.Count; ++index)
          {
-            // Each entry is removed and then copied again. The copy returns true without copying
-            // for disabled entries, so only enabled ones get the library back.
-            if (RemoveObtaVioGraphicLibrary(index) == false)
+            // Each enabled entry is removed and then copied again. The copy returns true without
+            // copying for disabled entries, so only enabled ones get the library back.
+            if (ProgramList[index].Enabled && RemoveObtaVioGraphicLibrary(index) == false)
             {
                ++failCount;
             }
@@ -668,15 +691,17 @@ namespace ObtaVio
          System.Diagnostics.Process.Start(@"http://stereo-vendor.example/3-D/stereo_profiles.html");
       }
       /// <summary>
-      /// This restores every entry's original library, clears Enabled and saves. It always returns
-      /// true.
+      /// This restores every enabled entry's original library, clears Enabled where that worked and
+      /// saves. It always returns true.
       /// </summary>
       public bool Uninstall()
       {
          for (int index = 0; index < ProgramList.Count; ++index)
          {
-            RemoveObtaVioGraphicLibrary(index);
-            ProgramList[index].Enabled = false;
+            if (ProgramList[index].Enabled && RemoveObtaVioGraphicLibrary(index))
+            {
+               ProgramList[index].Enabled = false;
+            }
          }
          SaveProgramDB();
          return true;

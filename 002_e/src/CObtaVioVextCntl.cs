@@ -55,8 +55,10 @@ public class CObtaVioVextCntl : IDisposable
         return num;
     }
 
-    protected virtual void Dispose(bool disposing)
+    protected virtual unsafe void Dispose(bool disposing)
     {
+        Module1.delete(m_pAsdInfo);
+        m_pAsdInfo = null;
     }
 
     public void Dispose()
