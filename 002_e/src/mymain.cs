@@ -1,6 +1,6 @@
 using System;
 
-internal unsafe delegate int BackCaller(HWND__* hWnd, uint message, ulong wParam, long lParam);
+internal unsafe delegate int DLGPROC(HWND__* hWnd, uint message, ulong wParam, long lParam);
 
 internal unsafe partial class CMain : CMultiInstaceCntl
 {

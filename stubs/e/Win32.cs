@@ -395,7 +395,7 @@ internal static unsafe partial class NativeMethods
 
 	private sealed class Window
 	{
-		public BackCaller Proc;
+		public DLGPROC Proc;
 		public int Thread;
 		public bool Enabled = true;
 		public string Text = "";
@@ -438,7 +438,7 @@ internal static unsafe partial class NativeMethods
 		Console.WriteLine("[windows] " + what);
 	}
 
-	private static HWND__* NewWindow(BackCaller proc)
+	private static HWND__* NewWindow(DLGPROC proc)
 	{
 		return (HWND__*)Module1.AddHandle(new Window { Proc = proc, Thread = System.Threading.Thread.CurrentThread.ManagedThreadId });
 	}
@@ -583,14 +583,14 @@ internal static unsafe partial class NativeMethods
 		return (uint)value;
 	}
 
-	public static HWND__* CreateDialogParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, BackCaller lpDialogFunc, long dwInitParam)
+	public static HWND__* CreateDialogParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, DLGPROC lpDialogFunc, long dwInitParam)
 	{
 		HWND__* hDlg = NewWindow(lpDialogFunc);
 		lpDialogFunc(hDlg, WM_INITDIALOG, 0, dwInitParam);
 		return hDlg;
 	}
 
-	public static long DialogBoxParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, BackCaller lpDialogFunc, long dwInitParam)
+	public static long DialogBoxParamW(HINSTANCE__* hInstance, char* lpTemplateName, HWND__* hWndParent, DLGPROC lpDialogFunc, long dwInitParam)
 	{
 		int id = (int)(ulong)lpTemplateName;
 		HWND__* hDlg = NewWindow(lpDialogFunc);
