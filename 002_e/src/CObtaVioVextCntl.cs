@@ -8,7 +8,7 @@ public class CObtaVioVextCntl : IDisposable
     public unsafe CObtaVioVextCntl()
     {
         m_dwVendorID = 0;
-        m_pAsdInfo = (tagASDINFOHEADER*)Module1.@new(28);
+        m_pAsdInfo = (tagASDINFOHEADER*)Module1.@new((ulong)sizeof(tagASDINFOHEADER));
     }
 
     public uint GetVendorID()
@@ -18,13 +18,12 @@ public class CObtaVioVextCntl : IDisposable
 
     public unsafe uint GetOutDevID()
     {
-        // The device ID is the header's first four bytes.
-        return *(uint*)m_pAsdInfo;
+        return m_pAsdInfo->dwOutDevID;
     }
 
     public unsafe void SetOutDevID(uint dwOutDevID)
     {
-        *(uint*)m_pAsdInfo = dwOutDevID;
+        m_pAsdInfo->dwOutDevID = dwOutDevID;
     }
 
     public unsafe tagASDINFOHEADER* GetAsdInfo()
@@ -46,13 +45,13 @@ public class CObtaVioVextCntl : IDisposable
 
     public unsafe int LoadStringW(uint uID, char* lpBuffer, int nBufferMax)
     {
-        int num = Module1.LoadStringW(Module1.GetModuleHandleW(null), uID, lpBuffer, nBufferMax);
+        int length = Module1.LoadStringW(Module1.GetModuleHandleW(null), uID, lpBuffer, nBufferMax);
         // On failure the buffer is emptied so callers read no stale text.
-        if (num == 0)
+        if (length == 0)
         {
             *lpBuffer = '\0';
         }
-        return num;
+        return length;
     }
 
     protected virtual unsafe void Dispose(bool disposing)
