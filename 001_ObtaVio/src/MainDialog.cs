@@ -429,10 +429,10 @@ namespace ObtaVio
          {
             return true;
          }
-         string info = entry.Path + GetDllName(ProgramListIndex);
+         string dllPath = entry.Path + GetDllName(ProgramListIndex);
          // A file with the library's name is backed up only if the user agrees. Cancel aborts
          // enabling.
-         if (File.Exists(info))
+         if (File.Exists(dllPath))
          {
             string msg = string.Format(
                @"In order to enable stereo for this application{0}" +
@@ -447,13 +447,13 @@ namespace ObtaVio
                int iteration = 0;
                // This picks the first unused suffix. With d3d9.dll.bak0 and d3d9.dll.bak1 present,
                // the backup becomes d3d9.dll.bak2, so existing backups stay untouched.
-               while (File.Exists(entry.BackupFileName = (info + string.Format(@".bak{0}", iteration))))
+               while (File.Exists(entry.BackupFileName = (dllPath + string.Format(@".bak{0}", iteration))))
                {
                   ++iteration;
                }
                try
                {
-                  File.Copy(info, entry.BackupFileName);
+                  File.Copy(dllPath, entry.BackupFileName);
                }
                catch (Exception ex)
                {
@@ -472,7 +472,7 @@ namespace ObtaVio
          try
          {
             // Overwrite is on because any file already there was backed up above.
-            File.Copy(GetTALSALIOLibrayPath(ProgramListIndex), info, true);
+            File.Copy(GetTALSALIOLibrayPath(ProgramListIndex), dllPath, true);
          }
          catch (Exception ex)
          {
@@ -491,20 +491,20 @@ namespace ObtaVio
       bool RemoveObtaVioGraphicLibrary(int ProgramListIndex)
       {
          ProgramEntry entry = ProgramList[ProgramListIndex];
-         string info = entry.Path + GetDllName(ProgramListIndex);
+         string dllPath = entry.Path + GetDllName(ProgramListIndex);
          try
          {
-            if (File.Exists(info))
+            if (File.Exists(dllPath))
             {
                // The stereo library is deleted first because the File.Copy below does not
                // overwrite. The backup is deleted only after it has been copied back.
-               File.Delete(info);
+               File.Delete(dllPath);
             }
             if (entry.BackupCreated)
             {
                if (File.Exists(entry.BackupFileName))
                {
-                  File.Copy(entry.BackupFileName, info);
+                  File.Copy(entry.BackupFileName, dllPath);
                   File.Delete(entry.BackupFileName);
                }
                entry.BackupFileName = @"";

@@ -146,17 +146,17 @@ public partial class CConfigDialogClient_obtaVio : CConfigDialogClient
 	{
 		// For WM_COMMAND the high word of wParam carries the notification code and the low word
 		// the control id.
-		ushort message = (ushort)(wParam >> 16);
+		ushort notificationCode = (ushort)(wParam >> 16);
 		int id = (ushort)wParam;
 
-		if (message == CBN_SELCHANGE && id == IDC_COMBO2)
+		if (notificationCode == CBN_SELCHANGE && id == IDC_COMBO2)
 		{
 			uint resId = (uint) NativeMethods.SendDlgItemMessageW(hWnd, IDC_COMBO2, CB_GETCURSEL, 0, 0);
 			resId = (uint) NativeMethods.SendDlgItemMessageW(hWnd, IDC_COMBO2, CB_GETITEMDATA, resId, 0);
 		}
 		// Any combo box selection change on the page re-evaluates the enabled state, not only
 		// changes to the mode combo.
-		if (message == CBN_SELCHANGE)
+		if (notificationCode == CBN_SELCHANGE)
 		{
 			EnableControls(hWnd);
 		}
